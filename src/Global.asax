@@ -1,0 +1,1 @@
+<%@ Application Codebehind="Global.asax.cs" Inherits="services.mvc.api.WebApiApplication" Language="C#" %>

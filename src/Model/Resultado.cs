@@ -1,0 +1,12 @@
+namespace services.mvc.api.Model
+{
+    public class Resultado<T>
+    {
+        public T data;
+
+        public Resultado(T data)
+        {
+            this.data = data;
+        }
+    }
+}
