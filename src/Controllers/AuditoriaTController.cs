@@ -19,7 +19,7 @@ namespace services.mvc.api.Controllers
         [HttpPost]
         [Route("v1/AuditoriaT/ValidacionPLE/{empresa}/{libro}/{anio}/{desde}/{hasta}/{checklist?}")]
         [Route("api/AuditoriaT/ValidacionPLE/{empresa}/{libro}/{anio}/{desde}/{hasta}/{checklist?}")]
-        public IHttpActionResult ValidacionPLE(string empresa, string libro, string anio, string desde, string hasta, string checklist)
+        public IHttpActionResult ValidacionPLE(string empresa, string libro, string anio, string desde, string hasta, string checklist = null)
         {
             Task task = new Task(() =>
             {
@@ -72,7 +72,7 @@ namespace services.mvc.api.Controllers
         [HttpPost]
         [Route("v1/AuditoriaT/ValidarComprobanteSunatPeriodo/{empresa}/{libro}/{anio}/{mesini}/{mesfin}/{checklist?}")]
         [Route("api/AuditoriaT/ValidarComprobanteSunatPeriodo/{empresa}/{libro}/{anio}/{mesini}/{mesfin}/{checklist?}")]
-        public IHttpActionResult ValidarComprobanteSunatPeriodo(string empresa, string libro, string anio, string mesini, string mesfin, string checklist)
+        public IHttpActionResult ValidarComprobanteSunatPeriodo(string empresa, string libro, string anio, string mesini, string mesfin, string checklist = null)
         {
             Task task = new Task(() =>
             {
@@ -86,7 +86,7 @@ namespace services.mvc.api.Controllers
         [HttpPost]
         [Route("v1/AuditoriaT/GenerarConceptosComprobante/{empresa}/{libro}/{anio}/{mesini}/{mesfin}/{checklist?}")]
         [Route("api/AuditoriaT/GenerarConceptosComprobante/{empresa}/{libro}/{anio}/{mesini}/{mesfin}/{checklist?}")]
-        public IHttpActionResult GenerarConceptosComprobante(string empresa, string libro, string anio, string mesini, string mesfin, string checklist)
+        public IHttpActionResult GenerarConceptosComprobante(string empresa, string libro, string anio, string mesini, string mesfin, string checklist = null)
         {
             Task task = new Task(() =>
             {
