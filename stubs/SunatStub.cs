@@ -1,5 +1,4 @@
 // Stand-in for SUNAT's comprobante validation service: estadoCp from the registry file, "0" when no line matches.
-// Usage: mono SunatStub.exe http://127.0.0.1:8099/ stubs/sunat.txt
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -15,7 +15,7 @@ namespace usecase.archivos.v1
             for (int n = 0; n < lineas.Length; n++)
             {
                 var campos = lineas[n].Split('|');
-                DateTime periodo = DateTime.MinValue, fecha = DateTime.MinValue;
+                DateTime periodo = default, fecha = default;
                 decimal monto = 0;
                 string mensaje = campos.Length != 9 ? "Cantidad de campos distinta de 9"
                     : !DateTime.TryParseExact(campos[0], "yyyyMM'00'", CultureInfo.InvariantCulture, DateTimeStyles.None, out periodo) ? "Periodo no valido"
