@@ -67,6 +67,7 @@ public class ServicioTests
         Assert.Equal("E", Valor("select estado from proceso_docs where linea = 2 and empresa", empresa));
         Assert.Equal("CUO-1", Valor("select string_agg(documento, ',') from comprobante where empresa", empresa));
         var ruta = $"api/AuditoriaT/InformeDocumento/{empresa}/140100/P1";
+        Assert.Equal(404, Llamar(ruta + 0));
         var informe = cliente.GetAsync(ruta).Result.Content;
         Assert.Equal("formato_proceso_1.pdf", informe.Headers.ContentDisposition.FileName);
         Assert.StartsWith("%PDF", informe.ReadAsStringAsync().Result);

@@ -144,6 +144,7 @@ namespace services.mvc.api.Controllers
                 }
             };
             List<domain.client.Helper.ClientResponse> responses = client.Execute();
+            if (responses[3].rows.Count == 0) throw new HttpResponseException(HttpStatusCode.NotFound);
             dataArchivo.Add("cabecera", (((List<Dictionary<string, object>>)responses[3].rows)[0]));
             dataArchivo.Add("Listado", (List<Dictionary<string, object>>)responses[0].rows);
             dataArchivo.Add("Proceso", (List<Dictionary<string, object>>)responses[1].rows);
