@@ -143,15 +143,13 @@ namespace services.mvc.api.Controllers
                     },
                 }
             };
-            List<domain.client.Helper.ClientResponse> responses = client.Execute();
+            List<ClientResponse> responses = client.Execute();
             if (responses[3].rows.Count == 0) throw new HttpResponseException(HttpStatusCode.NotFound);
-            dataArchivo.Add("cabecera", (((List<Dictionary<string, object>>)responses[3].rows)[0]));
-            dataArchivo.Add("Listado", (List<Dictionary<string, object>>)responses[0].rows);
-            dataArchivo.Add("Proceso", (List<Dictionary<string, object>>)responses[1].rows);
-            dataArchivo.Add("Errores", (List<Dictionary<string, object>>)responses[2].rows);
-            FormatResult formato = ServiceFormats.CreateFormatPDF("formato_resumen_carga_archivos", "formato_proceso_1", dataArchivo, "A4");
-
-            return formato;
+            dataArchivo.Add("cabecera", responses[3].rows[0]);
+            dataArchivo.Add("Listado", responses[0].rows);
+            dataArchivo.Add("Proceso", responses[1].rows);
+            dataArchivo.Add("Errores", responses[2].rows);
+            return ServiceFormats.CreateFormatPDF("formato_resumen_carga_archivos", "formato_proceso_1", dataArchivo, "A4");
         }
     }
 }
